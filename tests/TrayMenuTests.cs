@@ -59,6 +59,7 @@ namespace OtherHaMute.Tests
         [Test]
         public void EachTimerPassMutesAllButTheForeground()
         {
+            Assert.IsTrue(Icon.Visible && Icon.Icon != null, "the tray icon is up");
             Assert.IsFalse(Muted("front"));
             Assert.IsTrue(Muted("muted"));
             Assert.IsFalse(Muted("system"), "system sounds stay audible unless the setting says so");
