@@ -32,7 +32,9 @@ namespace OtherHaMute.Tests
         public static void LaySessions(String path, uint foreground, params String[] sessions)
         {
             File.WriteAllLines(path + ".new", new[] { "foreground " + foreground }.Concat(sessions).ToArray());
-            File.Copy(path + ".new", path, true);
+            // A rename, so that a running program never reads the file half written.
+            if (File.Exists(path)) File.Replace(path + ".new", path, null);
+            else File.Move(path + ".new", path);
         }
 
         public static String[] Session(String path, String id)
