@@ -397,7 +397,9 @@ namespace OtherHaMute
         //
         protected override void Dispose(bool disposing)
         {
-            // Volumes are restored before the components are torn down.
+            // The polling stops, a running pass finishing first, so that none mutes after the
+            // restore; volumes are restored before the components are torn down.
+            using (var stopped = new ManualResetEvent(false)) { if (timer.Dispose(stopped)) stopped.WaitOne(); }
             managingVolumne.ReturnVolume();
             if (disposing && (components != null)) components.Dispose();
             base.Dispose(disposing);

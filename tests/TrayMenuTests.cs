@@ -39,9 +39,6 @@ namespace OtherHaMute.Tests
         [TearDown]
         public void Stop()
         {
-            var stopped = new ManualResetEvent(false);
-            TestHost.Field<System.Threading.Timer>(form, "timer").Dispose(stopped);
-            stopped.WaitOne();
             form.Dispose();
         }
 
