@@ -316,9 +316,9 @@ namespace OtherHaMute
                                 // invalid input and the timer stays unchanged.
                                 uint val = (uint)optionBox.NumericUpDown1.Value;
                                 ManagingIni.TimerInterval = val;
-                                // Restarts immediately with the new period, even if monitoring was
-                                // paused.
-                                timer.Change(0u, ManagingIni.TimerInterval);
+                                // Restarts immediately with the new period; while paused, the
+                                // resume starts it with that period.
+                                if (!isPauseTimer) timer.Change(0u, ManagingIni.TimerInterval);
                             }
                             catch
                             {
