@@ -18,11 +18,7 @@ namespace OtherHaMute.Tests
     {
         static int Main(String[] args)
         {
-            int result = NUnit.ConsoleRunner.Runner.Main(new[] { typeof(TestHost).Assembly.Location, "-domain:None", "-nologo" }.Concat(args).ToArray());
-            // Tray icons left to the finalizer would reach for the X connection after it closed.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            return result;
+            return NUnit.ConsoleRunner.Runner.Main(new[] { typeof(TestHost).Assembly.Location, "-domain:None", "-nologo" }.Concat(args).ToArray());
         }
 
         public static readonly String Folder = Path.GetDirectoryName(typeof(TestHost).Assembly.Location);

@@ -39,6 +39,8 @@ namespace OtherHaMute.Tests
         [TearDown]
         public void Stop()
         {
+            // As 終了 does: Mono's NotifyIcon is left out of the form's components.
+            Icon.Dispose();
             form.Dispose();
         }
 
