@@ -96,10 +96,9 @@ namespace OtherHaMute
             // menu opens.
             notifyIcon1.ContextMenuStrip.Items.Add(new ToolStripSeparator());
             // タイマー生成
-            System.Threading.TimerCallback timerDelegate = new System.Threading.TimerCallback(OnTimer);
             // Due time 0 makes the first check run at once; the callback runs on a thread-pool
             // thread, not the UI thread.
-            timer = new System.Threading.Timer(timerDelegate, null, 0u, ManagingIni.TimerInterval);
+            timer = new System.Threading.Timer(OnTimer, null, 0u, ManagingIni.TimerInterval);
         }
 
         // 一時停止（オーバーライトしているので通常のメソッド）
@@ -267,7 +266,7 @@ namespace OtherHaMute
         private void OnRootItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             if (!(e.ClickedItem is ToolStripMenuItem)) return;
-            switch ((e.ClickedItem as ToolStripMenuItem).Name)
+            switch (e.ClickedItem.Name)
             {
                 // The icon is disposed before exiting so it does not linger in the tray.
                 case "終了":
@@ -299,7 +298,7 @@ namespace OtherHaMute
         private void OnOptionItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             if (!(e.ClickedItem is ToolStripMenuItem)) return;
-            switch ((e.ClickedItem as ToolStripMenuItem).Name)
+            switch (e.ClickedItem.Name)
             {
                 case "オプション":
                     // Prevents a second modal dialog from opening while one is already shown.
@@ -314,8 +313,7 @@ namespace OtherHaMute
                             {
                                 // The cast or the setter can throw; any failure is reported as
                                 // invalid input and the timer stays unchanged.
-                                uint val = (uint)optionBox.NumericUpDown1.Value;
-                                ManagingIni.TimerInterval = val;
+                                ManagingIni.TimerInterval = (uint)optionBox.NumericUpDown1.Value;
                                 // Restarts immediately with the new period; while paused, the
                                 // resume starts it with that period.
                                 if (!isPauseTimer) timer.Change(0u, ManagingIni.TimerInterval);
@@ -342,7 +340,7 @@ namespace OtherHaMute
         private void OnOmitLastActiveItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             if (!(e.ClickedItem is ToolStripMenuItem)) return;
-            switch ((e.ClickedItem as ToolStripMenuItem).Name)
+            switch (e.ClickedItem.Name)
             {
                 case "直近アクティブ":
                     ManagingIni.IsOmitLastActive = !(ManagingIni.IsOmitLastActive);
@@ -365,7 +363,7 @@ namespace OtherHaMute
         {
             if (!(e.ClickedItem is ToolStripMenuItem)) return;
             // Names that are not unsigned integers are silently ignored.
-            try { ManagingIni.MsgDisplayStyle = uint.Parse((e.ClickedItem as ToolStripMenuItem).Name); }
+            try { ManagingIni.MsgDisplayStyle = uint.Parse(e.ClickedItem.Name); }
             catch { }
         }
 
