@@ -109,9 +109,9 @@ namespace OtherHaMute
             isPauseTimer = !isPauseTimer;
             if (isPauseTimer)
             {
-                // Passing -1 for both values stops the timer without disposing it, so it can be
-                // restarted later.
-                timer.Change(-1, -1);
+                // Passing Timeout.Infinite for both values stops the timer without disposing it,
+                // so it can be restarted later.
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
                 // Volumes are restored while paused so that applications are not left muted.
                 managingVolumne.ReturnVolume();
                 notifyIcon1.Icon = Resources.icon_blue;
