@@ -26,10 +26,10 @@ namespace OtherHaMute
             /// </summary>
             public bool isMute;
 
-            public SessionInfo(String s, bool b)
+            public SessionInfo(String id, bool isMute)
             {
-                id = s;
-                isMute = b;
+                this.id = id;
+                this.isMute = isMute;
             }
         }// public struct SessionInfo
 
